@@ -895,10 +895,9 @@ namespace SerialCom
         {
             if (Read_Count == 0)//第一次读取
             {
-                // This stores the reference to Read_ChipData, not a copy. Unless Read_ChipData is
-                // replaced with a new array between reads, the second read compares the array with
-                // itself and always matches.
-                Read_ChipData_power = Read_ChipData;
+                // This keeps a copy of the first read, because CheckIntoData goes on filling
+                // Read_ChipData during the second read.
+                Read_ChipData_power = (byte[])Read_ChipData.Clone();
                 Read_Count = 1;
                 Flag_PowerOnCheck = false;
                 // This starts the second read. Read_Count == 1 then makes the next call do the
@@ -907,8 +906,7 @@ namespace SerialCom
             }
             else if (Read_Count == 1)//第二次读取
             {
-                // This keeps the same reference as Read_ChipData_power when the array has not been
-                // replaced in between.
+                // The second read, compared below with the copy of the first.
                 Read_ChipData_poweron = Read_ChipData;
                 // Only indices 0..10 (configuration registers) are compared. Bytes 11 and 12 hold
                 // the live angle, which can legitimately change between reads.
