@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Threading;
 using System.IO.Ports;
 using System.Timers;
+using SerialComWindow;
 
 namespace SerialCom
 {
