@@ -1005,6 +1005,7 @@ namespace SerialCom
         /// This maps a register address from the programmer to its slot in the read arrays and
         /// marks that slot as updated. Addresses not listed are ignored. 0x22 sets the chip ID but
         /// has no update flag.
+        /// 0x113, the self-calibration status, is only printed.
         /// </summary>
         private void CheckIntoData(ushort Read_Addr, byte Read_Data)   
         {
@@ -1077,6 +1078,9 @@ namespace SerialCom
                 case 0x28:
                     Read_OtherCheckData[2] = Read_Data;
                     Flag_Read_OtherCheckData[2] = true;
+                    break;
+                case 0x113:
+                    GUI_RecTest("自校准结果: 0x" + Read_Data.ToString("X2") + "\n\n", true);
                     break;
             }
         }
