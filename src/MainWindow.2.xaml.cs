@@ -86,20 +86,22 @@ namespace SerialCom
 
         #region  串口数据接收
         /// <summary>
-        /// Reply fragments are appended to receivedd until one contains "Read". The text is then
-        /// split on tabs and newlines: field 1 is the register address and field 2 the data, both
-        /// in hex. A reply with fewer fields, or fields that are not hex, throws here.
+        /// Reply fragments are appended to receivedd until it holds "Read" and ends with the
+        /// reply's newline. The text is then split on tabs and newlines: field 1 is the register
+        /// address and field 2 the data, both in hex, and receivedd is emptied for the next reply.
+        /// A reply with fewer fields, or fields that are not hex, throws here.
         /// </summary>
         private void Receive_Data(string Recdat)
         {
             receivedd += Recdat;
-            if (receivedd.Contains("Read"))
+            if (receivedd.Contains("Read") && receivedd.EndsWith("\n"))
             {
                 Flag_DatUPD = true;
                 receivedd = System.Text.RegularExpressions.Regex.Replace(receivedd, "IIC Read", "");
                 UInt16 ReadAdd;
                 Byte ReadDat;
                 string[] datess = receivedd.Split('\t', '\n');
+                receivedd = "";
                 ReadAdd = Convert.ToUInt16(datess[1], 16);
                 ReadDat = Convert.ToByte(datess[2], 16);
                 CheckIntoData(ReadAdd, ReadDat);
@@ -245,6 +247,7 @@ namespace SerialCom
             if (receivedd.Contains("%"))
             {
                 Hardware_Version = System.Text.RegularExpressions.Regex.Replace(receivedd, "%", "");
+                receivedd = "";
                 Hardware.Text = Hardware_Version;
                 
                 if (Hardware_Version.Contains("19.0"))
@@ -273,6 +276,7 @@ namespace SerialCom
             Thread.Sleep(200);
             if (receivedd.Contains("成功"))
             {
+                receivedd = "";
                 Btn_rResultChoose(1);
                 GUI_RecTest("数据烧录成功！\n", true);
                 power_off();
@@ -280,6 +284,7 @@ namespace SerialCom
             }
             else if (receivedd.Contains("失败"))
             {
+                receivedd = "";
                 Btn_rResultChoose(2);
                 GUI_RecTest("芯片烧录失败，请检查通信端口连接！\n", true);
                 power_off();
@@ -359,7 +364,10 @@ namespace SerialCom
                         {
                             // The route is kept in massage across chunks. A chunk without any
                             // marker is sent to the handler chosen for the previous chunk, which
-                            // lets later fragments of a reply reach the same place.
+                            // lets later fragments of a reply reach the same place. A chunk with
+                            // a marker starts a new reply, so what is left in receivedd is dropped.
+                            if (recData.Contains("IIC") || recData.Contains("%") || recData.Contains("固化"))
+                                receivedd = "";
                             if (recData.Contains("IIC"))
                                 massage = 1;
                             if (recData.Contains("%"))
@@ -370,18 +378,14 @@ namespace SerialCom
                             switch (massage)
                             {
                                 case 1:
-                                    // receivedd is cleared before every handler call, so each
-                                    // handler only sees the current chunk plus what it appends
-                                    // itself.
-                                    receivedd = "";
+                                    // Each handler appends the chunk to receivedd and empties
+                                    // it once it has acted on a whole reply.
                                     Receive_Data(recData);
                                     break;
                                 case 2:
-                                    receivedd = "";
                                     Receive_Data2(recData);
                                     break;
                                 case 3:
-                                    receivedd = "";
                                     Receive_Data3(recData);
                                     break;
                             }
@@ -543,8 +547,8 @@ namespace SerialCom
         /// <summary>
         /// Reads the layout written by Write_to_file. After splitting on tabs and newlines, fields
         /// 0 and 1 are the header, and row i has its status at 2i+2 and its value at 2i+3. A file
-        /// with fewer than 34 fields throws. When several blocks were appended by SaveOld, only the
-        /// first block is read.
+        /// with fewer than 34 fields throws, and FileOpen shows a message. When several blocks were
+        /// appended by SaveOld, only the first block is read.
         /// </summary>
         private void Recfile_read(string dddaat)
         {
@@ -660,8 +664,15 @@ namespace SerialCom
             openFileDialog.Filter = "TXT文本|*.txt";
             if (openFileDialog.ShowDialog() == true) // 判断是否选择了文件  
             {
-                File_Readtxt = File.ReadAllText(openFileDialog.FileName);   // 打开文件并且读取  
-                Recfile_read(File_Readtxt);
+                try
+                {
+                    File_Readtxt = File.ReadAllText(openFileDialog.FileName);   // 打开文件并且读取  
+                    Recfile_read(File_Readtxt);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("TXT文件格式错误，读取失败！");
+                }
             }
 
 

@@ -177,9 +177,9 @@ namespace SerialCom
                     // Cb_Zdeg alone marks index 5 for sending.
                     Zero_deg = 0;
                 }
-                // Adding 0.5 rounds to the nearest count instead of truncating. 359.99° scales to
-                // about 4095.9 and rounds to 4096.
-                Hex_Zero = Convert.ToUInt16(Zero_deg + 0.5);
+                // Convert.ToUInt16 rounds to the nearest count. 359.99° scales to about 4095.9,
+                // rounds to 4096 and wraps to 0, so the count stays within one turn.
+                Hex_Zero = (ushort)(Convert.ToUInt16(Zero_deg) % 4096);
 
                 SEND_DATA_EN[5] = true;
 
@@ -439,9 +439,9 @@ namespace SerialCom
         {
             if (tb_UVW.Text != "")
             {
-                // Convert.ToInt32 throws on non-numeric text. The key filter limits typed input to
-                // digits.
-                int A = Convert.ToInt32(tb_UVW.Text);
+                // The key filter limits typed input to digits. Other text (pasted, or loaded from a
+                // file) fails TryParse and leaves A at 0, which every mode below refuses.
+                int.TryParse(tb_UVW.Text, out int A);
                 if (tb_UorA.Text == "UVW 极对数(1~16)")
                 {
                     if (A > 0 && A < 17)
@@ -461,7 +461,7 @@ namespace SerialCom
                 }
                 else if (tb_UorA.Text == "-A-B(1~1024)")
                 {
-                    A = Convert.ToInt32(tb_UVW.Text);
+                    int.TryParse(tb_UVW.Text, out A);
                     if (A > 0 && A <= 1024)
                     {
                         ABZ1_RES = Convert.ToUInt16(tb_UVW.Text);
@@ -477,7 +477,7 @@ namespace SerialCom
                 }
                 else if (tb_UorA.Text == "AB(1~1024)")
                 {
-                    A = Convert.ToInt32(tb_UVW.Text);
+                    int.TryParse(tb_UVW.Text, out A);
                     if (A > 0 && A <= 1024)
                     {
                         ABZ_RES = Convert.ToUInt16(tb_UVW.Text);
@@ -493,7 +493,7 @@ namespace SerialCom
                 }
                 else
                 {
-                    A = Convert.ToInt32(tb_UVW.Text);
+                    int.TryParse(tb_UVW.Text, out A);
                     if (A > 0 && A <= 1024)
                     {
                         ABZ_RES = Convert.ToUInt16(tb_UVW.Text);
@@ -556,10 +556,9 @@ namespace SerialCom
         {
             if (tb_USERID.Text != "")
             {
-                // Convert.ToInt16 throws above 32767 or on empty text, so only 0..255 reach
-                // tUSER_ID.
-                Int16 B = Convert.ToInt16(tb_USERID.Text);
-                if (B >= 0 && B < 256)
+                // Text that is not a number, or is above 32767, fails TryParse and is refused
+                // like any value outside 0..255, so only 0..255 reach tUSER_ID.
+                if (Int16.TryParse(tb_USERID.Text, out Int16 B) && B >= 0 && B < 256)
                 {
                     tUSER_ID = Convert.ToUInt16(tb_USERID.Text);
                 }

@@ -496,7 +496,7 @@ namespace SerialCom
                         File.AppendAllText(logFile.FileName, DateTime.Now.ToString("---yyyy/MM/dd/HH/mm/ss---\n"));
                         File.AppendAllText(logFile.FileName, Writelog);
                         txtFile.IsReadOnly = true;
-                        txtFile.Attributes = FileAttributes.Hidden;
+                        txtFile.Attributes |= FileAttributes.Hidden;
                     }
                 }
             }));
@@ -513,8 +513,9 @@ namespace SerialCom
                 return;
             }
             _ComSend = new Thread(ComSend);
-            // SendSet is shared state that ComSend reads inside its lock. A second Send that
-            // starts before the thread reads it would overwrite the command.
+            // Each send thread gets a SendSet of its own, so a second Send that starts before
+            // the first thread reads its command cannot overwrite it.
+            SendSet = new SendSetting();
             SendSet.SendSetData = text;//传入发送的指令
             SendSet.SendSetMode = false;
             _ComSend.Start(SendSet);
@@ -525,7 +526,7 @@ namespace SerialCom
             {
                 Sending = true;
                 byte[] data = null;
-                string text = SendSet.SendSetData;
+                string text = ((SendSetting)obj).SendSetData;
                 data = System.Text.Encoding.Default.GetBytes(text);
                 try
                 {
@@ -560,7 +561,7 @@ namespace SerialCom
                 }
                 // Sending must be cleared before the thread ends, or every later Send is dropped.
                 Sending = false;
-                _ComSend.Abort();
+                Thread.CurrentThread.Abort();
             }
         }
 
