@@ -85,7 +85,7 @@ namespace SerialCom
         }
 
         //"#AARRGGBB" 转换为颜色
-        private Color Colock_ChangeString(string sColor)
+        private Color Color_ChangeString(string sColor)
         {
             return (Color)ColorConverter.ConvertFromString(sColor);
         }
@@ -111,7 +111,7 @@ namespace SerialCom
             Cb_Zplu.IsChecked = bAll; Cb_ZEDGE.IsChecked = bAll; Cb_ZPHASE.IsChecked = bAll; Cb_USER_ID.IsChecked = bAll;
             Cb_PWM_SEL.IsChecked = bAll; Cb_PWM_FQ.IsChecked = bAll; Cb_PWM_POL.IsChecked = bAll; Cb_BW.IsChecked = bAll;
             Cb_HYST.IsChecked = bAll; Cb_CALFREQ.IsChecked = bAll;
-            cb_UVW(); cb_Zdeg(); cb_Zoffset(); cb_DIR(); cb_Zplu(); cb_Zedge(); cb_Zphase(); cb_useid();
+            cb_UVW(); cb_Zdeg(); cb_Zoffset(); cb_DIR(); cb_Zplu(); cb_Zedge(); cb_Zphase(); cb_userid();
             cb_PWM_SEL(); cb_PWM_FQ(); cb_PWM_POL(); cb_BW(); cb_HYST(); cb_CALFREQ();
         }
 
@@ -197,7 +197,7 @@ namespace SerialCom
         }
 
         /* --------------- 操作按键 --------------- */
-        private void Butten_ALLisfalse()
+        private void Button_ALLisfalse()
         {
             btn_write.IsEnabled = false;
             btn_Read.IsEnabled = false;
@@ -205,7 +205,7 @@ namespace SerialCom
             btn_Cal_EN.IsEnabled = false;
             btn_CAL_READ.IsEnabled = false;
         }
-        private void Butten_ALListrue()
+        private void Button_ALListrue()
         {
             btn_write.IsEnabled = true;
             btn_Read.IsEnabled = true;

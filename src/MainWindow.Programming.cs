@@ -423,7 +423,7 @@ namespace SerialCom
         }
         private void Cb_USER_ID_Click(object sender, RoutedEventArgs e)
         {
-            cb_useid();
+            cb_userid();
         }
         private void Cb_CALFREQ_Click(object sender, RoutedEventArgs e)
         {
@@ -552,7 +552,7 @@ namespace SerialCom
             }
 
         }
-        private void used_id_textchange()
+        private void user_id_textchange()
         {
             if (tb_USERID.Text != "")
             {
@@ -603,7 +603,7 @@ namespace SerialCom
         {
             // Unlike the other boxes, this one calls the check even when the text is empty, which
             // shows the empty-field message.
-            used_id_textchange();
+            user_id_textchange();
         }
         private void tb_UorA_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -708,7 +708,7 @@ namespace SerialCom
             if (Flag_MDorAU)
             {
                 power_on();
-                Butten_ALLisfalse();
+                Button_ALLisfalse();
                 btn_write.IsEnabled = true;
                 GUI_RecTest("\n", true);
             }
@@ -840,7 +840,7 @@ namespace SerialCom
                     Send("$R,P,W,0003,0003,0000#");            //关闭读取判断是否有自校准寄存器的操作
                     System.Threading.Thread.Sleep(200);
                     Send("$R,P,W,0003,0001,0000#");
-                    Butten_ALLisfalse();
+                    Button_ALLisfalse();
                     GUI_RecTest("\n", false);                   //换行
                     AddTime_Torectext();                       //加载当前关闭电源操作的时间   
                    GUI_RecTest("芯片电源断电！\n", true);
@@ -987,7 +987,7 @@ namespace SerialCom
                 if (Flag_TabCon == false)
                 {
                  
-                    A = FunctionAdd_Passwore("258456");
+                    A = Password_Check("258456");
                     
 
                     if (A)

@@ -143,7 +143,7 @@ namespace SerialCom
                                     {
                                         // The burn command goes out only after the readback
                                         // matches. Its reply contains "固化" and is handled by
-                                        // Receive_Data3.
+                                        // Receive_Burn.
                                         Send("$P,R,O,6701,FFFF,FFFF#");
                                         Thread.Sleep(300);
                                         // With these flags cleared, later replies are routed
@@ -218,7 +218,7 @@ namespace SerialCom
                     if (Flag_DatUPD == true)
                     {
                         UpData();//刷新数据
-                        if (PowerOn_Checkregiest() == true)//检查数据正确
+                        if (PowerOn_Checkregister() == true)//检查数据正确
                         {
                             PowerOn_DatareadCheck(); //刷新到界面
                         }
@@ -241,7 +241,7 @@ namespace SerialCom
         /// The programmer's reply carrying "%" holds its firmware version. The connection is kept
         /// only if that version contains "19.0"; otherwise the port is closed again.
         /// </summary>
-        private void Receive_Data2(string Recdat)
+        private void Receive_Version(string Recdat)
         {
             receivedd += Recdat;
             if (receivedd.Contains("%"))
@@ -270,7 +270,7 @@ namespace SerialCom
         /// The 200 ms wait lets more of the burn result arrive before it is checked. This runs on
         /// the UI thread, so the window stalls for that time.
         /// </summary>
-        private void Receive_Data3(string Recdat)
+        private void Receive_Burn(string Recdat)
         {
             receivedd += Recdat;
             Thread.Sleep(200);
@@ -383,10 +383,10 @@ namespace SerialCom
                                     Receive_Data(recData);
                                     break;
                                 case 2:
-                                    Receive_Data2(recData);
+                                    Receive_Version(recData);
                                     break;
                                 case 3:
-                                    Receive_Data3(recData);
+                                    Receive_Burn(recData);
                                     break;
                             }
                         }
@@ -426,9 +426,9 @@ namespace SerialCom
             openBtn.Foreground = new SolidColorBrush(Color.FromArgb(255, 255, 255, 255));
             OpenImage.Source = new BitmapImage(new Uri("image\\Off.png", UriKind.Relative));
             AvailableComCbobox.Background = new SolidColorBrush(System.Windows.Media.Colors.Transparent);
-            AvailableComCbobox.Foreground = new SolidColorBrush(Colock_ChangeString("#FFFFFFFF"));
+            AvailableComCbobox.Foreground = new SolidColorBrush(Color_ChangeString("#FFFFFFFF"));
             ComPortIsOpen = false;
-            Butten_ALLisfalse();
+            Button_ALLisfalse();
             btn_Power.IsEnabled = false;
             AvailableComCbobox.IsEnabled = true;
             GUI_RecTest("\n", false);
@@ -629,28 +629,28 @@ namespace SerialCom
                 check_all();
                 cb_UorA(); cb_UorA(); cb_UVW(); cb_Zplu(); cb_Zedge(); cb_Zphase(); cb_CALFREQ();
                 cb_Zoffset(); cb_DIR(); cb_PWM_FQ(); cb_PWM_POL(); cb_PWM_SEL(); cb_HYST();
-                cb_BW(); cb_useid(); cb_Zdeg(); PWM_SELChange2(); 
+                cb_BW(); cb_userid(); cb_Zdeg(); PWM_SELChange2(); 
                 // Loading a file never leaves the buttons enabled beyond what the current port and
                 // power state allow.
                 if (ComPortIsOpen == true)
                 {
                     if (Flag_MDorAU == true)
                     {
-                        Butten_ALLisfalse();
+                        Button_ALLisfalse();
                         btn_write.IsEnabled = true;
                     }
                     else
                     {
                         if (BtnPowerIsOpen == false)
                         {
-                            Butten_ALLisfalse();
+                            Button_ALLisfalse();
                         }
                     }
 
                 }
                 else
                 {
-                    Butten_ALLisfalse();
+                    Button_ALLisfalse();
                 }
             }
             else
@@ -816,7 +816,7 @@ namespace SerialCom
                     Flag_SELAngle = false;
                     Flag_Reg = false;
                     Flag_SETview = false;//计数归零
-                    Butten_ALListrue();
+                    Button_ALListrue();
                     cb_DIR();
                     cb_UVW();
                     cb_Zplu();
@@ -829,7 +829,7 @@ namespace SerialCom
                     cb_PWM_SEL();
                     cb_HYST();
                     cb_BW();
-                    cb_useid();
+                    cb_userid();
                     cb_CALFREQ();
                     BtnPowerIsOpen = true;
                     Color color = (Color)ColorConverter.ConvertFromString("#FFFF5858");
@@ -863,7 +863,7 @@ namespace SerialCom
                     Send("$R,P,W,0003,0003,0000#");
                     Thread.Sleep(200);
                     Send("$R,P,W,0003,0001,0000#");
-                    Butten_ALLisfalse();
+                    Button_ALLisfalse();
                     GUI_RecTest("\n", true);
                     AddTime_Torectext();
                     GUI_RecTest("芯片电源断电！\n", true);
@@ -897,7 +897,7 @@ namespace SerialCom
                     Send("$R,P,W,0003,0003,0000#");
                     Thread.Sleep(200);
                     Send("$R,P,W,0003,0001,0000#");
-                    Butten_ALLisfalse();
+                    Button_ALLisfalse();
                     GUI_RecTest("\n", true);
                     AddTime_Torectext();
                     GUI_RecTest("芯片电源断电！\n", true);
@@ -953,7 +953,7 @@ namespace SerialCom
                     Flag_PowerOnCheck = false;
                     Flag_Check = false;
                     Vo_Read_ChipData();
-                    Butten_ALListrue();
+                    Button_ALListrue();
                     cb_DIR();
                     cb_UVW();
                     cb_Zplu();
@@ -966,7 +966,7 @@ namespace SerialCom
                     cb_PWM_SEL();
                     cb_HYST();
                     cb_BW();
-                    cb_useid();
+                    cb_userid();
                     cb_CALFREQ();
                     BtnPowerIsOpen = true;
                     Color color = (Color)ColorConverter.ConvertFromString("#FFFF5858");

@@ -575,7 +575,7 @@ namespace SerialCom
         /// sPassWord is passed into the dialog as the initial getVers. The method returns true only
         /// when getVers, converted to UInt16 after the dialog closes, equals 1111.
         /// </summary>
-        private bool FunctionAdd_Passwore(string sPassWord)
+        private bool Password_Check(string sPassWord)
         {
             ushort gOffLen = 0;
             InfoWindow infoWin = new InfoWindow();
@@ -631,7 +631,7 @@ namespace SerialCom
         {
             bool Flag_MdBack = false;
             // The dialog opens modally, so execution waits here until the operator closes it.
-            Flag_MdBack = FunctionAdd_Passwore("123456");
+            Flag_MdBack = Password_Check("123456");
             Keyboard.Focus(btn_rResult);
             if (Flag_MdBack)
             {

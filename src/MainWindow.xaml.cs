@@ -82,7 +82,7 @@ namespace SerialCom
             else { tb_BW.IsEnabled = false; Cb_All.IsChecked = false; }
 
         }
-        private void cb_useid()
+        private void cb_userid()
         {
             if (Cb_USER_ID.IsChecked == true)
             {
@@ -273,7 +273,7 @@ namespace SerialCom
             ComPort.WriteTimeout = 8000;
             ComPort.ReadBufferSize = 1024;
             ComPort.WriteBufferSize = 1024;
-            Butten_ALLisfalse();
+            Button_ALLisfalse();
             btn_Power.IsEnabled = false;
             ComPort.DataReceived += new SerialDataReceivedEventHandler(ComReceive);
             Thread _ComReceive;
@@ -310,8 +310,8 @@ namespace SerialCom
             ComPortIsOpen = true;
             WaitClose = false;
             btn_Power.IsEnabled = true;
-            AvailableComCbobox.Background = new SolidColorBrush(Colock_ChangeString("#FF2D2E2F"));
-            AvailableComCbobox.Foreground = new SolidColorBrush(Colock_ChangeString("#DFFF5858"));
+            AvailableComCbobox.Background = new SolidColorBrush(Color_ChangeString("#FF2D2E2F"));
+            AvailableComCbobox.Foreground = new SolidColorBrush(Color_ChangeString("#DFFF5858"));
             AvailableComCbobox.IsEnabled = false;
             GUI_RecTest("\n", false);
             AddTime_Torectext();
@@ -961,7 +961,7 @@ namespace SerialCom
                 Read_ABZ = (uint)((((Read_ChipData[2] & 0x03) * 0x100) + Read_ChipData[3]) + 1);
                 Read_UVW = (uint)((Read_ChipData[2] >> 4) + 1);
         }
-        private bool PowerOn_Checkregiest()      
+        private bool PowerOn_Checkregister()      
         {
             byte Read0_02 = 0, Read0_27 = 0, Read0_28 = 0, Read0_25 = 0;
             Read0_02 = Read_OtherCheckData[0];
