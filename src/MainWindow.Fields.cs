@@ -18,7 +18,7 @@ namespace SerialCom
         /* --------------- 串口与收发 --------------- */
         SerialPort ComPort = new SerialPort();
         Queue recQueue = Queue.Synchronized(new Queue());   //串口事件线程与ComRec线程共用的接收队列
-        string receivedd = "";
+        string received = "";
         Thread _ComSend;
         bool Sending = false, Listening = false, WaitClose = false, ComPortIsOpen = false;
         System.Timers.Timer autoSendTick = new System.Timers.Timer();

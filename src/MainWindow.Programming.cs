@@ -300,17 +300,17 @@ namespace SerialCom
             // pulse-width bits.
             Dat_write[4] = (byte)(0xF0 & Dat_write[4]);
             Dat_write[5] = (byte)(0);
-            byte Flag_Check = 0;
+            byte Check_Count = 0;
 
             // Counts only the first 11 flags, indices 0..10, which are the ones this method sets.
             for (i = 0; i < 11; i++)
             {
                 if (Flag_DataCheck[i])
                 {
-                    Flag_Check++;
+                    Check_Count++;
                 }
             }
-            if (Flag_Check > 0)
+            if (Check_Count > 0)
             {
                 return 1;
             }

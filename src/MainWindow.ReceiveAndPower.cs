@@ -86,24 +86,24 @@ namespace SerialCom
 
         #region  串口数据接收
         /// <summary>
-        /// Reply fragments are appended to receivedd until it holds "Read" and ends with the
+        /// Reply fragments are appended to received until it holds "Read" and ends with the
         /// reply's newline. The text is then split on tabs and newlines: field 1 is the register
-        /// address and field 2 the data, both in hex, and receivedd is emptied for the next reply.
+        /// address and field 2 the data, both in hex, and received is emptied for the next reply.
         /// A reply with fewer fields, or fields that are not hex, throws here.
         /// </summary>
         private void Receive_Data(string Recdat)
         {
-            receivedd += Recdat;
-            if (receivedd.Contains("Read") && receivedd.EndsWith("\n"))
+            received += Recdat;
+            if (received.Contains("Read") && received.EndsWith("\n"))
             {
                 Flag_DatUPD = true;
-                receivedd = System.Text.RegularExpressions.Regex.Replace(receivedd, "IIC Read", "");
+                received = System.Text.RegularExpressions.Regex.Replace(received, "IIC Read", "");
                 UInt16 ReadAdd;
                 Byte ReadDat;
-                string[] datess = receivedd.Split('\t', '\n');
-                receivedd = "";
-                ReadAdd = Convert.ToUInt16(datess[1], 16);
-                ReadDat = Convert.ToByte(datess[2], 16);
+                string[] split = received.Split('\t', '\n');
+                received = "";
+                ReadAdd = Convert.ToUInt16(split[1], 16);
+                ReadDat = Convert.ToByte(split[2], 16);
                 CheckIntoData(ReadAdd, ReadDat);
                 // Three modes share this handler. The verify-after-write mode, the angle-only read
                 // and the power-on read each need a different set of per-register flags before
@@ -243,11 +243,11 @@ namespace SerialCom
         /// </summary>
         private void Receive_Version(string Recdat)
         {
-            receivedd += Recdat;
-            if (receivedd.Contains("%"))
+            received += Recdat;
+            if (received.Contains("%"))
             {
-                Hardware_Version = System.Text.RegularExpressions.Regex.Replace(receivedd, "%", "");
-                receivedd = "";
+                Hardware_Version = System.Text.RegularExpressions.Regex.Replace(received, "%", "");
+                received = "";
                 Hardware.Text = Hardware_Version;
                 
                 if (Hardware_Version.Contains("19.0"))
@@ -272,19 +272,19 @@ namespace SerialCom
         /// </summary>
         private void Receive_Burn(string Recdat)
         {
-            receivedd += Recdat;
+            received += Recdat;
             Thread.Sleep(200);
-            if (receivedd.Contains("成功"))
+            if (received.Contains("成功"))
             {
-                receivedd = "";
+                received = "";
                 Btn_rResultChoose(1);
                 GUI_RecTest("数据烧录成功！\n", true);
                 power_off();
                 PrintfData();
             }
-            else if (receivedd.Contains("失败"))
+            else if (received.Contains("失败"))
             {
-                receivedd = "";
+                received = "";
                 Btn_rResultChoose(2);
                 GUI_RecTest("芯片烧录失败，请检查通信端口连接！\n", true);
                 power_off();
@@ -349,7 +349,7 @@ namespace SerialCom
         /// </summary>
         private void ComRec()
         {
-            byte massage = 0;
+            byte route = 0;
             while (true)//循环中不可kill线程
             {
                 if (recQueue.Count > 0)
@@ -362,23 +362,23 @@ namespace SerialCom
                     {
                         if (Flag_Reg == false)
                         {
-                            // The route is kept in massage across chunks. A chunk without any
+                            // The route is kept across chunks. A chunk without any
                             // marker is sent to the handler chosen for the previous chunk, which
                             // lets later fragments of a reply reach the same place. A chunk with
-                            // a marker starts a new reply, so what is left in receivedd is dropped.
+                            // a marker starts a new reply, so what is left in received is dropped.
                             if (recData.Contains("IIC") || recData.Contains("%") || recData.Contains("固化"))
-                                receivedd = "";
+                                received = "";
                             if (recData.Contains("IIC"))
-                                massage = 1;
+                                route = 1;
                             if (recData.Contains("%"))
-                                massage = 2;
+                                route = 2;
                             if (recData.Contains("固化"))
-                                massage = 3;
+                                route = 3;
 
-                            switch (massage)
+                            switch (route)
                             {
                                 case 1:
-                                    // Each handler appends the chunk to receivedd and empties
+                                    // Each handler appends the chunk to received and empties
                                     // it once it has acted on a whole reply.
                                     Receive_Data(recData);
                                     break;
@@ -394,8 +394,8 @@ namespace SerialCom
                         {
                             // In register mode, replies are only echoed to the log with the "IIC"
                             // prefix removed; none of the handlers run.
-                            receivedd = System.Text.RegularExpressions.Regex.Replace(recData, "IIC", "");
-                            GUI_RecTest(receivedd, true);
+                            received = System.Text.RegularExpressions.Regex.Replace(recData, "IIC", "");
+                            GUI_RecTest(received, true);
                             recScrol.ScrollToBottom();
                         }
                         File_ComLog(recData);
@@ -550,46 +550,46 @@ namespace SerialCom
         /// with fewer than 34 fields throws, and FileOpen shows a message. When several blocks were
         /// appended by SaveOld, only the first block is read.
         /// </summary>
-        private void Recfile_read(string dddaat)
+        private void Recfile_read(string txtData)
         {
             string[] TXT_CB_Bool = new string[16];
             string[] TXT_DATA_string = new string[16];
-            if (dddaat.Length > 1)
+            if (txtData.Length > 1)
             {
-                dddaat = System.Text.RegularExpressions.Regex.Replace(dddaat, "\r\n", "\n");
-                string[] datess = dddaat.Split('\t', '\n');
-                TXT_CB_Bool[0] = datess[2];
-                TXT_DATA_string[0] = datess[3];
-                TXT_CB_Bool[1] = datess[4];
-                TXT_DATA_string[1] = datess[5];
-                TXT_CB_Bool[2] = datess[6];
-                TXT_DATA_string[2] = datess[7];
-                TXT_CB_Bool[3] = datess[8];
-                TXT_DATA_string[3] = datess[9];
-                TXT_CB_Bool[4] = datess[10];
-                TXT_DATA_string[4] = datess[11];
-                TXT_CB_Bool[5] = datess[12];
-                TXT_DATA_string[5] = datess[13];
-                TXT_CB_Bool[6] = datess[14];
-                TXT_DATA_string[6] = datess[15];
-                TXT_CB_Bool[7] = datess[16];
-                TXT_DATA_string[7] = datess[17];
-                TXT_CB_Bool[8] = datess[18];
-                TXT_DATA_string[8] = datess[19];
-                TXT_CB_Bool[9] = datess[20];
-                TXT_DATA_string[9] = datess[21];
-                TXT_CB_Bool[10] = datess[22];
-                TXT_DATA_string[10] = datess[23];
-                TXT_CB_Bool[11] = datess[24];
-                TXT_DATA_string[11] = datess[25];
-                TXT_CB_Bool[12] = datess[26];
-                TXT_DATA_string[12] = datess[27];
-                TXT_CB_Bool[13] = datess[28];
-                TXT_DATA_string[13] = datess[29];
-                TXT_CB_Bool[14] = datess[30];
-                TXT_DATA_string[14] = datess[31];
-                TXT_CB_Bool[15] = datess[32];
-                TXT_DATA_string[15] = datess[33];
+                txtData = System.Text.RegularExpressions.Regex.Replace(txtData, "\r\n", "\n");
+                string[] split = txtData.Split('\t', '\n');
+                TXT_CB_Bool[0] = split[2];
+                TXT_DATA_string[0] = split[3];
+                TXT_CB_Bool[1] = split[4];
+                TXT_DATA_string[1] = split[5];
+                TXT_CB_Bool[2] = split[6];
+                TXT_DATA_string[2] = split[7];
+                TXT_CB_Bool[3] = split[8];
+                TXT_DATA_string[3] = split[9];
+                TXT_CB_Bool[4] = split[10];
+                TXT_DATA_string[4] = split[11];
+                TXT_CB_Bool[5] = split[12];
+                TXT_DATA_string[5] = split[13];
+                TXT_CB_Bool[6] = split[14];
+                TXT_DATA_string[6] = split[15];
+                TXT_CB_Bool[7] = split[16];
+                TXT_DATA_string[7] = split[17];
+                TXT_CB_Bool[8] = split[18];
+                TXT_DATA_string[8] = split[19];
+                TXT_CB_Bool[9] = split[20];
+                TXT_DATA_string[9] = split[21];
+                TXT_CB_Bool[10] = split[22];
+                TXT_DATA_string[10] = split[23];
+                TXT_CB_Bool[11] = split[24];
+                TXT_DATA_string[11] = split[25];
+                TXT_CB_Bool[12] = split[26];
+                TXT_DATA_string[12] = split[27];
+                TXT_CB_Bool[13] = split[28];
+                TXT_DATA_string[13] = split[29];
+                TXT_CB_Bool[14] = split[30];
+                TXT_DATA_string[14] = split[31];
+                TXT_CB_Bool[15] = split[32];
+                TXT_DATA_string[15] = split[33];
                 // Each status field must read True or False, or Convert.ToBoolean throws.
                 Cb_All.IsChecked = Convert.ToBoolean(TXT_CB_Bool[0]);
                 Cb_UVW.IsChecked = Convert.ToBoolean(TXT_CB_Bool[1]);
@@ -759,7 +759,7 @@ namespace SerialCom
         /// </summary>
         private void Vo_Read_ChipData()
         {
-            byte _ii = 0;
+            byte i = 0;
             if (ComPort.IsOpen)
             {
                 try
@@ -784,10 +784,10 @@ namespace SerialCom
                     Send("$C,I,R,000C,0004,FFFF#");
                     Thread.Sleep(100);
                     // Registers 0 to 10 are read from the addresses in SEND_ADDR_HEX.
-                    for (_ii = 0; _ii < 11; _ii++)
+                    for (i = 0; i < 11; i++)
                     {
-                        Flag_ReadUpdata[_ii] = false;
-                        Send("$C,I,R,000C," + SEND_ADDR_HEX[_ii] + ",FFFF#");
+                        Flag_ReadUpdata[i] = false;
+                        Send("$C,I,R,000C," + SEND_ADDR_HEX[i] + ",FFFF#");
                         Thread.Sleep(100);
                     }
                 }

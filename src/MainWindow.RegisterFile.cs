@@ -142,19 +142,19 @@ namespace SerialCom
         /// <summary>
         ///  读取TXT文件函数
         /// </summary>
-        private void Recfile_read2(string dddaat)            //文件读取
+        private void Recfile_read2(string txtData)            //文件读取
         {
             // Text of zero or one character goes straight to the empty-file message.
-            if (dddaat.Length > 1)
+            if (txtData.Length > 1)
             {
                 // Lines are normalised to "\n" so that splitting on tab and newline leaves no
                 // stray "\r" on the data fields.
-                dddaat = Regex.Replace(dddaat, "\r\n", "\n");          //字符串替换
+                txtData = Regex.Replace(txtData, "\r\n", "\n");          //字符串替换
                 // Tabs and newlines are treated alike. The file is read as one flat list of
                 // fields: the header gives split[0] and split[1], and register pair k (1 to 60) is
                 // at split[2k] and split[2k+1]. A row with an extra or missing tab shifts every
                 // pair after it.
-                string[] split = dddaat.Split(new Char[] { '\t', '\n' });
+                string[] split = txtData.Split(new Char[] { '\t', '\n' });
                 // At least 122 fields are needed, because the last index read is 2 * 60 + 1 = 121.
                 // The trailing CRLF written by the saver adds one empty field, which is never
                 // read.

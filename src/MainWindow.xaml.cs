@@ -532,16 +532,16 @@ namespace SerialCom
                 {
                     // Data is written in 1000-byte chunks plus a remainder. Example: 2500 bytes
                     // become two 1000-byte writes and then one 500-byte write.
-                    int num_hour = data.Length / 1000;  //解决com大数据一次性发送出错的问题，最大一次性1000byte
+                    int num_chunk = data.Length / 1000;  //解决com大数据一次性发送出错的问题，最大一次性1000byte
 
-                    for (int i = 0; i < num_hour; i++)
+                    for (int i = 0; i < num_chunk; i++)
                     {
                         ComPort.Write(data, i * 1000, 1000);
                         UIAction(delegate { });
                     }
                     if ((data.Length % 1000) != 0)
                     {
-                        ComPort.Write(data, num_hour * 1000, data.Length % 1000);
+                        ComPort.Write(data, num_chunk * 1000, data.Length % 1000);
                         UIAction(delegate { });
                     }
                 }
@@ -963,21 +963,21 @@ namespace SerialCom
         }
         private bool PowerOn_Checkregister()      
         {
-            byte Read0_02 = 0, Read0_27 = 0, Read0_28 = 0, Read0_25 = 0;
-            Read0_02 = Read_OtherCheckData[0];
+            byte Read0_24 = 0, Read0_27 = 0, Read0_28 = 0, Read0_29 = 0;
+            Read0_24 = Read_OtherCheckData[0];
             Read0_27 = Read_OtherCheckData[1];
             Read0_28 = Read_OtherCheckData[2];
-            Read0_25 = Read_ChipData[1];
+            Read0_29 = Read_ChipData[1];
             // This shows power-on as valid only if every bit pattern matches: (0x24 & 0x30) ==
             // 0x10, 0x27 has all of 0xD8 set, 0x28 bit 2 is set, and 0x29 bit 2 is set. Any single
             // mismatch returns false.
-            if ((Read0_02 & 0x30) == 0x10)
+            if ((Read0_24 & 0x30) == 0x10)
             {
                 if ((Read0_27 & 0xD8) == 0xD8)
                 {
                     if ((Read0_28 & 0x04) == 0x04)
                     {
-                        if ((Read0_25 & 0x04) == 0x04)
+                        if ((Read0_29 & 0x04) == 0x04)
                         {
                             return true;
                         }
