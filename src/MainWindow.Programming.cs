@@ -285,7 +285,7 @@ namespace SerialCom
             {
                 // Only the first eight bytes become register payloads, formatted as four hex
                 // digits. For example, 0x3F becomes "003F".
-                SEND_DATA_HEX[i] = string.Format("{0:X4}", (UInt16)(Hex_GUIData[i]));
+                SEND_DATA_HEX[i] = string.Format("{0:X4}", Hex_GUIData[i]);
             }
             // Byte 5 is always sent as zero. The zero offset travels separately in the $Z command
             // in PowerOn_Readcheck.
@@ -299,7 +299,7 @@ namespace SerialCom
             // Dat_write keeps only the upper nibble of byte 4, which holds the hysteresis and
             // pulse-width bits.
             Dat_write[4] = (byte)(0xF0 & Dat_write[4]);
-            Dat_write[5] = (byte)(0);
+            Dat_write[5] = 0;
             byte Check_Count = 0;
 
             // Counts only the first 11 flags, indices 0..10, which are the ones this method sets.
@@ -461,7 +461,6 @@ namespace SerialCom
                 }
                 else if (tb_UorA.Text == "-A-B(1~1024)")
                 {
-                    int.TryParse(tb_UVW.Text, out A);
                     if (A > 0 && A <= 1024)
                     {
                         ABZ1_RES = Convert.ToUInt16(tb_UVW.Text);
@@ -477,7 +476,6 @@ namespace SerialCom
                 }
                 else if (tb_UorA.Text == "AB(1~1024)")
                 {
-                    int.TryParse(tb_UVW.Text, out A);
                     if (A > 0 && A <= 1024)
                     {
                         ABZ_RES = Convert.ToUInt16(tb_UVW.Text);
@@ -493,7 +491,6 @@ namespace SerialCom
                 }
                 else
                 {
-                    int.TryParse(tb_UVW.Text, out A);
                     if (A > 0 && A <= 1024)
                     {
                         ABZ_RES = Convert.ToUInt16(tb_UVW.Text);
@@ -523,10 +520,9 @@ namespace SerialCom
         {
             if (tb_zero_of.Text != "")
             {
-                String DD = Convert.ToString(tb_zero_of.Text);             
                // TryParse writes ZERO_POS_Offset even when the value is then rejected as out of
                // range.
-               if (double.TryParse(DD, out ZERO_POS_Offset))
+               if (double.TryParse(tb_zero_of.Text, out ZERO_POS_Offset))
                 {
                       
                     if (ZERO_POS_Offset > -360 && ZERO_POS_Offset < 360)
@@ -979,18 +975,13 @@ namespace SerialCom
 
         private void LabPower_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
-            bool A = false;
             // A right double-click toggles the register tab. Showing it requires a password;
             // hiding it does not.
             if (e.ClickCount == 2)
             {
                 if (Flag_TabCon == false)
                 {
-                 
-                    A = Password_Check("258456");
-                    
-
-                    if (A)
+                    if (Password_Check("258456"))
                     {
                         Register.Visibility = System.Windows.Visibility.Visible;
                         // The tab selection is deferred through the dispatcher so it happens after

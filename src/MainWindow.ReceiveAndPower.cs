@@ -39,7 +39,7 @@ namespace SerialCom
                 // The 14-bit readback angle is Read_ChipData[11] shifted up 6 bits plus the top 6
                 // bits of Read_ChipData[12], so it ranges 0..16383 and maps to 0..360 degrees.
                 // Example: [11]=128, [12]=0 gives 8192, which is 180 degrees.
-                ReZero = (float)(uint)((Read_ChipData[11] * 64 + (int)Read_ChipData[12] / 4) * 360) / 16384;
+                ReZero = (float)((Read_ChipData[11] * 64 + Read_ChipData[12] / 4) * 360) / 16384;
                 // Zero_deg counts in 4096 steps per turn, so 2048 is 180 degrees; the two angles
                 // are compared in degrees.
                 ReCheckZero = Math.Abs((Zero_deg * 360d / 4096d) - ReZero);
@@ -190,7 +190,7 @@ namespace SerialCom
                         // A chip ID of 0x00 or 0xFF is treated as no chip answering.
                         if (Read_ChipID != 0x00 && Read_ChipID != 0xFF)
                         {                                           
-                            Read_Zdeg = (float)(uint)((Read_ChipData[11] * 64 + (int)Read_ChipData[12] / 4) * 360) / 16384; 
+                            Read_Zdeg = (float)((Read_ChipData[11] * 64 + Read_ChipData[12] / 4) * 360) / 16384; 
                             AddTime_Torectext();
                             ReadData_Zero();
                             recScrol.ScrollToBottom();
@@ -466,7 +466,6 @@ namespace SerialCom
         {
             comList.Clear();
             AvailableComCbobox.DisplayMemberPath = "com1";
-            ports = new string[SerialPort.GetPortNames().Length];
             ports = SerialPort.GetPortNames();
 
             if (ports.Length > 0)
@@ -509,22 +508,22 @@ namespace SerialCom
             TXT_CB_Bool[13] = Convert.ToString(Cb_BW.IsChecked);
             TXT_CB_Bool[14] = Convert.ToString(Cb_HYST.IsChecked);
             TXT_CB_Bool[15] = Convert.ToString(Cb_CALFREQ.IsChecked);
-            TXT_DATA_string[0] = Convert.ToString(tb_UVW.Text);
-            TXT_DATA_string[1] = Convert.ToString(tb_UorA.Text);
-            TXT_DATA_string[2] = Convert.ToString(tb_UVW.Text);
-            TXT_DATA_string[3] = Convert.ToString(tb_zero_po.Text);
-            TXT_DATA_string[4] = Convert.ToString(tb_zero_of.Text);
-            TXT_DATA_string[5] = Convert.ToString(tb_DIR.Text);
-            TXT_DATA_string[6] = Convert.ToString(tb_Zpulse.Text);
-            TXT_DATA_string[7] = Convert.ToString(tb_ZEDGE.Text);
-            TXT_DATA_string[8] = Convert.ToString(tb_ZPHASE.Text);
-            TXT_DATA_string[9] = Convert.ToString(tb_USERID.Text);
-            TXT_DATA_string[10] = Convert.ToString(tb_PWM_SEL.Text);
-            TXT_DATA_string[11] = Convert.ToString(tb_PWM_FQ.Text);
-            TXT_DATA_string[12] = Convert.ToString(tb_PWM_POL.Text);
-            TXT_DATA_string[13] = Convert.ToString(tb_BW.Text);
-            TXT_DATA_string[14] = Convert.ToString(tb_HYST.Text);
-            TXT_DATA_string[15] = Convert.ToString(tb_CALFREQ.Text);
+            TXT_DATA_string[0] = tb_UVW.Text;
+            TXT_DATA_string[1] = tb_UorA.Text;
+            TXT_DATA_string[2] = tb_UVW.Text;
+            TXT_DATA_string[3] = tb_zero_po.Text;
+            TXT_DATA_string[4] = tb_zero_of.Text;
+            TXT_DATA_string[5] = tb_DIR.Text;
+            TXT_DATA_string[6] = tb_Zpulse.Text;
+            TXT_DATA_string[7] = tb_ZEDGE.Text;
+            TXT_DATA_string[8] = tb_ZPHASE.Text;
+            TXT_DATA_string[9] = tb_USERID.Text;
+            TXT_DATA_string[10] = tb_PWM_SEL.Text;
+            TXT_DATA_string[11] = tb_PWM_FQ.Text;
+            TXT_DATA_string[12] = tb_PWM_POL.Text;
+            TXT_DATA_string[13] = tb_BW.Text;
+            TXT_DATA_string[14] = tb_HYST.Text;
+            TXT_DATA_string[15] = tb_CALFREQ.Text;
             File_Writetxt = "";
             WriteTofile[0] = "Status";
             WriteTofile[1] = "\t";
@@ -612,13 +611,13 @@ namespace SerialCom
                 tb_UVW.Text = TXT_DATA_string[2];
                 tb_zero_po.Text = TXT_DATA_string[3];
                 tb_zero_of.Text = TXT_DATA_string[4];
-                tb_DIR.Text = Convert.ToString(TXT_DATA_string[5]);
+                tb_DIR.Text = TXT_DATA_string[5];
                 tb_Zpulse.Text = TXT_DATA_string[6];
                 tb_ZEDGE.Text = TXT_DATA_string[7];
                 tb_ZPHASE.Text = TXT_DATA_string[8];
                 tb_USERID.Text = TXT_DATA_string[9];
                 tb_PWM_SEL.Text = TXT_DATA_string[10];
-                tb_PWM_FQ.Text = Convert.ToString(TXT_DATA_string[11]);
+                tb_PWM_FQ.Text = TXT_DATA_string[11];
                 tb_PWM_POL.Text = TXT_DATA_string[12];
                 tb_BW.Text = TXT_DATA_string[13];
                 tb_HYST.Text = TXT_DATA_string[14];

@@ -577,14 +577,12 @@ namespace SerialCom
         /// </summary>
         private bool Password_Check(string sPassWord)
         {
-            ushort gOffLen = 0;
             InfoWindow infoWin = new InfoWindow();
             infoWin.Owner = this;
             infoWin.getVers = sPassWord;
             infoWin.ShowDialog();
             // Convert.ToUInt16 throws if getVers is not a number between 0 and 65535.
-            gOffLen = Convert.ToUInt16(infoWin.getVers);
-            if (gOffLen == 1111)
+            if (Convert.ToUInt16(infoWin.getVers) == 1111)
                 return true;
             else
                 return false;

@@ -276,9 +276,7 @@ namespace SerialCom
             Button_ALLisfalse();
             btn_Power.IsEnabled = false;
             ComPort.DataReceived += new SerialDataReceivedEventHandler(ComReceive);
-            Thread _ComReceive;
-            _ComReceive = new Thread(ComRec);
-            _ComReceive.Start();
+            new Thread(ComRec).Start();
         }
 
         //关闭窗口前确认是否关闭
@@ -340,10 +338,10 @@ namespace SerialCom
             try
             {
                 ComPort.PortName = AvailableComCbobox.SelectedValue.ToString();
-                ComPort.BaudRate = Convert.ToInt32(115200);
-                ComPort.Parity = (Parity)Convert.ToInt32(0);//无校验
-                ComPort.DataBits = Convert.ToInt32(8);
-                ComPort.StopBits = (StopBits)Convert.ToDouble(1);
+                ComPort.BaudRate = 115200;
+                ComPort.Parity = Parity.None;//无校验
+                ComPort.DataBits = 8;
+                ComPort.StopBits = StopBits.One;
                 ComPort.Open();
             }
             catch
