@@ -618,7 +618,7 @@ namespace SerialCom
         private void PowerOn_Readcheck()   //加载完写入数据后判断参数是否写入正确
         {
             int i = 0, j = 0;
-            GUI_RecTest("芯片写入数据...", true);
+            GUI_RecText("芯片写入数据...", true);
             
             for (i = 0; i < 12; i++)
             {
@@ -640,7 +640,7 @@ namespace SerialCom
                             {
                                 Send("$C,I,W,000C," + SEND_ADDR_HEX[j] + "," + SEND_DATA_HEX[j] + "#");
                                 System.Threading.Thread.Sleep(100);
-                                GUI_RecTest(".", true);
+                                GUI_RecText(".", true);
                             }
 
                         }
@@ -651,7 +651,7 @@ namespace SerialCom
                             SEND_DATA_HEX[12] = string.Format("{0:X4}", Hex_Zero);
                             Send("$Z,E,R,6701,FFFF," + SEND_DATA_HEX[12] + "#");
                             System.Threading.Thread.Sleep(300);
-                            GUI_RecTest(".", true);
+                            GUI_RecText(".", true);
                         }
                         System.Threading.Thread.Sleep(300);
                         Flag_SELAngle = false;
@@ -698,7 +698,7 @@ namespace SerialCom
             zero_of_textchange();
 
             Btn_rResultChoose(0);
-            GUI_RecTest("\n", false);
+            GUI_RecText("\n", false);
             // When Flag_MDorAU is set, writing happens after power-on and the buttons are disabled
             // meanwhile. Otherwise the write and check run immediately.
             if (Flag_MDorAU)
@@ -706,7 +706,7 @@ namespace SerialCom
                 power_on();
                 Button_ALLisfalse();
                 btn_write.IsEnabled = true;
-                GUI_RecTest("\n", true);
+                GUI_RecText("\n", true);
             }
             else
             {
@@ -837,9 +837,9 @@ namespace SerialCom
                     System.Threading.Thread.Sleep(200);
                     Send("$R,P,W,0003,0001,0000#");
                     Button_ALLisfalse();
-                    GUI_RecTest("\n", false);                   //换行
+                    GUI_RecText("\n", false);                   //换行
                     AddTime_Torectext();                       //加载当前关闭电源操作的时间   
-                   GUI_RecTest("芯片电源断电！\n", true);
+                   GUI_RecText("芯片电源断电！\n", true);
 
                     BtnPowerIsOpen = false;
                     Flag_Reg = false;
@@ -873,7 +873,7 @@ namespace SerialCom
 
         private void btn_Read_Click(object sender, RoutedEventArgs e)
         {
-            GUI_RecTest("\n", false);                   //换行
+            GUI_RecText("\n", false);                   //换行
             Flag_SELAngle = false;
             Flag_Reg = false;
             Flag_SETview = true;
@@ -894,9 +894,9 @@ namespace SerialCom
                 {
                     try
                     {
-                        GUI_RecTest("\n", false);                   //换行
+                        GUI_RecText("\n", false);                   //换行
                         AddTime_Torectext();
-                        GUI_RecTest("芯片开始自校准...\n", true);
+                        GUI_RecText("芯片开始自校准...\n", true);
                         // Writing 0003 to register 0003 starts calibration, and 0000 stops it. The
                         // close handler sends the same stop command.
                         Send("$R,P,W,0003,0003,0003#");
@@ -924,7 +924,7 @@ namespace SerialCom
                     {
                         AddTime_Torectext();
                         Send("$R,P,W,0003,0003,0000#");
-                        GUI_RecTest("芯片自校准已关闭！\n", true);
+                        GUI_RecText("芯片自校准已关闭！\n", true);
                         BtnCalIsOpen = false;
                         Color OpenColor = (Color)ColorConverter.ConvertFromString("#FFFFFFFF");
                         btn_Cal_EN.Content = "开启自校准";
@@ -955,7 +955,7 @@ namespace SerialCom
             {
                 try
                 {
-                    GUI_RecTest("\n", false);                   //换行
+                    GUI_RecText("\n", false);                   //换行
                     AddTime_Torectext();
                     Send("$C,S,R,6835,0113,FFFF#");
                     System.Threading.Thread.Sleep(200);

@@ -136,7 +136,7 @@ namespace SerialCom
                             if (Check_Program_Mcu() == true)
                             {                      // 其余数据对比发送数据正确
                                 UpData();// 刷新数据
-                                GUI_RecTest("\n\n写入数据校验通过！\n\n芯片数据烧录...\n\n", true);
+                                GUI_RecText("\n\n写入数据校验通过！\n\n芯片数据烧录...\n\n", true);
                                 if (ComPort.IsOpen)
                                 {
                                     try
@@ -165,7 +165,7 @@ namespace SerialCom
                             else       //写入不正确
                             {
                                 Thread.Sleep(50);
-                                GUI_RecTest("\n\n数据写入异常！\n", true);
+                                GUI_RecText("\n\n数据写入异常！\n", true);
                                 Btn_rResultChoose(2);
 
                                 // Chip power is cut on a failed verify, so the settings are never
@@ -197,7 +197,7 @@ namespace SerialCom
                         }
                         else
                         {
-                            GUI_RecTest("芯片读取异常\n请检查芯片连接\n\n", true);
+                            GUI_RecText("芯片读取异常\n请检查芯片连接\n\n", true);
                             power_off();
                             MessageBox.Show("芯片读取异常\n请检查芯片连接！");
                         }
@@ -224,7 +224,7 @@ namespace SerialCom
                         }
                         else
                         {
-                            GUI_RecTest("芯片读取异常\n请检查芯片连接\n\n", true);
+                            GUI_RecText("芯片读取异常\n请检查芯片连接\n\n", true);
                             AddTime_Torectext();
                             power_off();
                             MessageBox.Show("芯片读取异常\n请检查芯片连接！");
@@ -278,7 +278,7 @@ namespace SerialCom
             {
                 received = "";
                 Btn_rResultChoose(1);
-                GUI_RecTest("数据烧录成功！\n", true);
+                GUI_RecText("数据烧录成功！\n", true);
                 power_off();
                 PrintfData();
             }
@@ -286,7 +286,7 @@ namespace SerialCom
             {
                 received = "";
                 Btn_rResultChoose(2);
-                GUI_RecTest("芯片烧录失败，请检查通信端口连接！\n", true);
+                GUI_RecText("芯片烧录失败，请检查通信端口连接！\n", true);
                 power_off();
                 MessageBox.Show("芯片烧录失败，请检查通信端口连接！\n");
             }
@@ -309,16 +309,16 @@ namespace SerialCom
             // Set by SetComLose so that no new read starts while the port is being torn down.
             if (WaitClose)
                 return;
-            byte[] size;
+            byte[] buffer;
             Action action = null;
             // The short wait lets more of a reply land in the driver buffer, so fewer messages are
             // split across events.
             Thread.Sleep(10);//防止数据串口读取数据不完整,之后再确定
             try
             {
-                size = new byte[ComPort.BytesToRead];
-                ComPort.Read(size, 0, size.Length);
-                recQueue.Enqueue(size);
+                buffer = new byte[ComPort.BytesToRead];
+                ComPort.Read(buffer, 0, buffer.Length);
+                recQueue.Enqueue(buffer);
             }
             catch
             {
@@ -395,7 +395,7 @@ namespace SerialCom
                             // In register mode, replies are only echoed to the log with the "IIC"
                             // prefix removed; none of the handlers run.
                             received = System.Text.RegularExpressions.Regex.Replace(recData, "IIC", "");
-                            GUI_RecTest(received, true);
+                            GUI_RecText(received, true);
                             recScrol.ScrollToBottom();
                         }
                         File_ComLog(recData);
@@ -431,9 +431,9 @@ namespace SerialCom
             Button_ALLisfalse();
             btn_Power.IsEnabled = false;
             AvailableComCbobox.IsEnabled = true;
-            GUI_RecTest("\n", false);
+            GUI_RecText("\n", false);
             AddTime_Torectext();
-            GUI_RecTest("编程器已断开！\n", true);
+            GUI_RecText("编程器已断开！\n", true);
         }
 
         /// <summary>
@@ -481,7 +481,7 @@ namespace SerialCom
         }
         private void recClearBtn_Click(object sender, RoutedEventArgs e)
         {
-            GUI_RecTest("", false);
+            GUI_RecText("", false);
         }
         /// <summary>
         /// Builds a tab-separated text with a "Status  Data" header and 16 rows of checkbox state
@@ -724,7 +724,7 @@ namespace SerialCom
                 openFileDialog.Filter = "TXT文本|*.txt";
                 if (openFileDialog.ShowDialog() == true) // 判断是否选择了文件  
                 {
-                    GUI_RecTest(File_Writetxt.Length.ToString(), false);
+                    GUI_RecText(File_Writetxt.Length.ToString(), false);
                     // Appends to the chosen file instead of replacing it, so one file can collect
                     // several setups.
                     File.AppendAllText(openFileDialog.FileName, File_Writetxt);
@@ -806,9 +806,9 @@ namespace SerialCom
             {
                 try
                 {
-                    GUI_RecTest("\n", true);
+                    GUI_RecText("\n", true);
                     AddTime_Torectext();
-                    GUI_RecTest("芯片电源上电！\n", true);
+                    GUI_RecText("芯片电源上电！\n", true);
                     Thread.Sleep(100);
                     Send("$R,P,W,0003,0001,0005#");
                     Thread.Sleep(300);
@@ -863,9 +863,9 @@ namespace SerialCom
                     Thread.Sleep(200);
                     Send("$R,P,W,0003,0001,0000#");
                     Button_ALLisfalse();
-                    GUI_RecTest("\n", true);
+                    GUI_RecText("\n", true);
                     AddTime_Torectext();
-                    GUI_RecTest("芯片电源断电！\n", true);
+                    GUI_RecText("芯片电源断电！\n", true);
                     BtnPowerIsOpen = false;
                     Flag_Reg = false;
                     Color color = (Color)ColorConverter.ConvertFromString("#FF7F7F7F");
@@ -897,9 +897,9 @@ namespace SerialCom
                     Thread.Sleep(200);
                     Send("$R,P,W,0003,0001,0000#");
                     Button_ALLisfalse();
-                    GUI_RecTest("\n", true);
+                    GUI_RecText("\n", true);
                     AddTime_Torectext();
-                    GUI_RecTest("芯片电源断电！\n", true);
+                    GUI_RecText("芯片电源断电！\n", true);
                     // In the mode where Flag_MDorAU is set, the write button stays usable after
                     // power-off.
                     if (Flag_MDorAU == true)
@@ -937,9 +937,9 @@ namespace SerialCom
                 try
                 {
                     Thread.Sleep(100);
-                    GUI_RecTest("\n", false);
+                    GUI_RecText("\n", false);
                     AddTime_Torectext();
-                    GUI_RecTest("芯片电源上电！\n", true);
+                    GUI_RecText("芯片电源上电！\n", true);
                     Btn_rResultChoose(0);
                     Send("$R,P,W,0003,0001,0005#");
                     Thread.Sleep(200);

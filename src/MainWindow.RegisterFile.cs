@@ -29,7 +29,7 @@ namespace SerialCom
                     Send("$R,P,W,0003,0003,0000#");//芯片通信电源关闭
                     // Sleep blocks the UI thread for 100 ms after each command.
                     System.Threading.Thread.Sleep(100);  // 延时100ms 
-                    GUI_RecTest("芯片通信电源关闭！\n", true);
+                    GUI_RecText("芯片通信电源关闭！\n", true);
                 }
                 catch (Exception)
                 {

@@ -617,9 +617,9 @@ namespace SerialCom
             }
             // The log entry is written in three steps: a blank line, a timestamp, then the
             // message. The false and true flags are passed exactly as in MDProgramSet.
-            GUI_RecTest("\n", false);
+            GUI_RecText("\n", false);
             AddTime_Torectext();
-            GUI_RecTest("进入自动编程界面！\n", true);
+            GUI_RecText("进入自动编程界面！\n", true);
         }
         /// <summary>
         /// If the password check fails, only keyboard focus changes; mode, title and power stay as
@@ -644,9 +644,9 @@ namespace SerialCom
                 Keyboard.Focus(btn_rResult);
                 power_off();
                 Btn_rResultChoose(0);
-                GUI_RecTest("\n", false);
+                GUI_RecText("\n", false);
                 AddTime_Torectext();
-                GUI_RecTest("进入手动调试界面！\n", true);
+                GUI_RecText("进入手动调试界面！\n", true);
             }
         }
         private void Menu_MD_Click(object sender, RoutedEventArgs e)
@@ -686,7 +686,7 @@ namespace SerialCom
                     // The success line is logged after a 100 ms wait without reading any reply, so
                     // it confirms only that Send did not throw.
                     Thread.Sleep(100);
-                    GUI_RecTest("芯片通信电源开启！\n", true);
+                    GUI_RecText("芯片通信电源开启！\n", true);
                 }
                 catch (Exception)
                 {

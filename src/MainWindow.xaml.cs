@@ -166,7 +166,7 @@ namespace SerialCom
         }
         private void AddTime_Torectext()       /* 时间记录，加时间打印信息 */
         {
-            GUI_RecTest(DateTime.Now.ToString("--HH:mm:ss--\n"), true);
+            GUI_RecText(DateTime.Now.ToString("--HH:mm:ss--\n"), true);
         }
         public void ShowCurTimer(System.Object sender, System.EventArgs e)   /* 时间显示 */
         {
@@ -311,9 +311,9 @@ namespace SerialCom
             AvailableComCbobox.Background = new SolidColorBrush(Color_ChangeString("#FF2D2E2F"));
             AvailableComCbobox.Foreground = new SolidColorBrush(Color_ChangeString("#DFFF5858"));
             AvailableComCbobox.IsEnabled = false;
-            GUI_RecTest("\n", false);
+            GUI_RecText("\n", false);
             AddTime_Torectext();
-            GUI_RecTest("确认编程产品型号:MT6701CT\n设置通信模式:IIC两线制\n设置编程电压:5.0V\n编程器已连接\n等待编程...\n", true);
+            GUI_RecText("确认编程产品型号:MT6701CT\n设置通信模式:IIC两线制\n设置编程电压:5.0V\n编程器已连接\n等待编程...\n", true);
             if (Flag_MDorAU)
             {
                 btn_write.IsEnabled = true;
@@ -434,9 +434,9 @@ namespace SerialCom
         }
 
         //UI侧消息打印，根据标志位判断追加还是覆盖
-        private void GUI_RecTest(string gtext, bool gCount)//是否追加
+        private void GUI_RecText(string gtext, bool gAppend)//是否追加
         {
-            if (gCount)
+            if (gAppend)
             {
                 UIAction(delegate
                 {
@@ -568,7 +568,7 @@ namespace SerialCom
         //打印读出的ABZ状态
         private void ReadData_ABZ()     
         {
-            GUI_RecTest("ABZ分辨率: " + System.Convert.ToString(Read_ABZ) + "\n\n", true);
+            GUI_RecText("ABZ分辨率: " + System.Convert.ToString(Read_ABZ) + "\n\n", true);
             if (Flag_SETview == true)
             {
                 tb_UorA.SelectedValue = "AB(1~1024)";    /*tb_UorA 选择AB输出*/
@@ -586,7 +586,7 @@ namespace SerialCom
             {
                 if ((Read_ChipData[0] & 0x80) == 0x80)  /* 判断是偶数0 还是奇数1？*/
                 {
-                    GUI_RecTest("UVW极对数: " + System.Convert.ToString(Read_UVW) + "\n\n", true);//打印数据状态
+                    GUI_RecText("UVW极对数: " + System.Convert.ToString(Read_UVW) + "\n\n", true);//打印数据状态
                     if (Flag_SETview == true)
                     {
                         tb_UorA.SelectedValue = "UVW 极对数(1~16)";    //选择输出UVW模式
@@ -597,7 +597,7 @@ namespace SerialCom
                 }
                 else
                 {
-                    GUI_RecTest("UVW极对数: " + System.Convert.ToString(Read_UVW) + "\n\n", true);
+                    GUI_RecText("UVW极对数: " + System.Convert.ToString(Read_UVW) + "\n\n", true);
                     if (Flag_SETview == true)
                     {
                         tb_UorA.SelectedValue = "UVW 极对数(1~16)";    /*编程器界面也选择UVW模式*/
@@ -616,69 +616,69 @@ namespace SerialCom
         //打印读出的ZPLU状态
         private void ReadData_ZPLU()    
         {
-            GUI_RecTest("Z脉冲宽度: ", true);
+            GUI_RecText("Z脉冲宽度: ", true);
             // Bits 6..4 of byte 4 select the Z pulse width. The value 0x70 has no table entry of
             // its own and is shown as 1 LSB.
             switch (Read_ChipData[4] & 0x70)
             {
                 case 0x00:
-                    GUI_RecTest("1 LSB", true);
+                    GUI_RecText("1 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_Zpulse.SelectedValue = "1 LSB";
                     }
                     break;
                 case 0x10:
-                    GUI_RecTest("2 LSB", true);
+                    GUI_RecText("2 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_Zpulse.SelectedValue = "2 LSB";
                     }
                     break;
                 case 0x20:
-                    GUI_RecTest("4 LSB", true);
+                    GUI_RecText("4 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_Zpulse.SelectedValue = "4 LSB";
                     }
                     break;
                 case 0x30:
-                    GUI_RecTest("8 LSB", true);
+                    GUI_RecText("8 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_Zpulse.SelectedValue = "8 LSB";
                     }
                     break;
                 case 0x40:
-                    GUI_RecTest("12 LSB", true);
+                    GUI_RecText("12 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_Zpulse.SelectedValue = "12 LSB";
                     }
                     break;
                 case 0x50:
-                    GUI_RecTest("16 LSB", true);
+                    GUI_RecText("16 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_Zpulse.SelectedValue = "16 LSB";
                     }
                     break;
                 case 0x60:
-                    GUI_RecTest("180°", true);
+                    GUI_RecText("180°", true);
                     if (Flag_SETview == true)
                     {
                         tb_Zpulse.SelectedValue = "180°";
                     }
                     break;
                 case 0x70:
-                    GUI_RecTest("1 LSB", true);
+                    GUI_RecText("1 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_Zpulse.SelectedValue = "1 LSB";
                     }
                     break;
             }
-            GUI_RecTest("\n\n", true);
+            GUI_RecText("\n\n", true);
             recScrol.ScrollToBottom();
         }
 
@@ -687,7 +687,7 @@ namespace SerialCom
         {
             if ((Read_ChipData[1] & 0x02) == 0x02)
             {
-                GUI_RecTest("磁铁旋转方向: 顺时针\n\n", true);
+                GUI_RecText("磁铁旋转方向: 顺时针\n\n", true);
                 if (Flag_SETview == true)
                 {
                     tb_DIR.SelectedValue = "顺时针";
@@ -695,7 +695,7 @@ namespace SerialCom
             }
             else
             {
-                GUI_RecTest("磁铁旋转方向: 逆时针\n\n", true);
+                GUI_RecText("磁铁旋转方向: 逆时针\n\n", true);
                 if (Flag_SETview == true)
                 {
                     tb_DIR.SelectedValue = "逆时针";
@@ -708,7 +708,7 @@ namespace SerialCom
         {
             if ((Read_ChipData[7] & 0x40) == 0x40)
             {
-                GUI_RecTest("PWM有效电平: 低电平有效\n\n", true);
+                GUI_RecText("PWM有效电平: 低电平有效\n\n", true);
                 if (Flag_SETview == true)
                 {
                     tb_PWM_POL.SelectedValue = "低电平有效";
@@ -716,7 +716,7 @@ namespace SerialCom
             }
             else
             {
-                GUI_RecTest("PWM有效电平: 高电平有效\n\n", true);
+                GUI_RecText("PWM有效电平: 高电平有效\n\n", true);
                 if (Flag_SETview == true)
                 {
                     tb_PWM_POL.SelectedValue = "高电平有效";
@@ -729,7 +729,7 @@ namespace SerialCom
         {
             if ((Read_ChipData[7] & 0x80) == 0x80)
             {
-                GUI_RecTest("PWM输出频率: 500Hz\n\n", true);
+                GUI_RecText("PWM输出频率: 500Hz\n\n", true);
                 if (Flag_SETview == true)
                 {
                     tb_PWM_FQ.SelectedValue = "500Hz";
@@ -737,7 +737,7 @@ namespace SerialCom
             }
             else
             {
-                GUI_RecTest("PWM输出频率: 1000Hz\n\n", true);
+                GUI_RecText("PWM输出频率: 1000Hz\n\n", true);
                 if (Flag_SETview == true)
                 {
                     tb_PWM_FQ.SelectedValue = "1000Hz";
@@ -753,14 +753,14 @@ namespace SerialCom
             switch (Read_ChipData[7] & 0x20)
             {
                 case 0x00:
-                    GUI_RecTest("输出数据模式: 模拟输出\n\n", true);
+                    GUI_RecText("输出数据模式: 模拟输出\n\n", true);
                     if (Flag_SETview == true)
                     {
                         tb_PWM_SEL.SelectedValue = "模拟输出";
                     }
                     break;
                 case 0x20:
-                    GUI_RecTest("输出数据模式: PWM输出\n\n", true);
+                    GUI_RecText("输出数据模式: PWM输出\n\n", true);
                     if (Flag_SETview == true)
                     {
                         tb_PWM_SEL.SelectedValue = "PWM输出";
@@ -780,73 +780,73 @@ namespace SerialCom
             // become bits 1..0. Example: 0x80 and 0x40 give 4|1 = 5, which is 0.25 LSB. Code 7 is
             // shown as 1 LSB, the same as 0.
             HYST_Data = (ushort)(((Read_ChipData[4] & 0x80) >> 5) | ((Read_ChipData[6] & 0xC0) >> 6));
-            GUI_RecTest("芯片磁滞: ", true);
+            GUI_RecText("芯片磁滞: ", true);
             switch (HYST_Data)
             {
                 case 0:
-                    GUI_RecTest("1 LSB", true);
+                    GUI_RecText("1 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_HYST.SelectedValue = "1 LSB";
                     }
                     break;
                 case 1:
-                    GUI_RecTest("2 LSB", true);
+                    GUI_RecText("2 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_HYST.SelectedValue = "2 LSB";
                     }
                     break;
                 case 2:
-                    GUI_RecTest("4 LSB", true);
+                    GUI_RecText("4 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_HYST.SelectedValue = "4 LSB";
                     }
                     break;
                 case 3:
-                    GUI_RecTest("8 LSB", true);
+                    GUI_RecText("8 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_HYST.SelectedValue = "8 LSB";
                     }
                     break;
                 case 4:
-                    GUI_RecTest("0 LSB", true);
+                    GUI_RecText("0 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_HYST.SelectedValue = "0 LSB";
                     }
                     break;
                 case 5:
-                    GUI_RecTest("0.25 LSB", true);
+                    GUI_RecText("0.25 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_HYST.SelectedValue = "0.25 LSB";
                     }
                     break;
                 case 6:
-                    GUI_RecTest("0.5 LSB", true);
+                    GUI_RecText("0.5 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_HYST.SelectedValue = "0.5 LSB";
                     }
                     break;
                 case 7:
-                    GUI_RecTest("1 LSB", true);
+                    GUI_RecText("1 LSB", true);
                     if (Flag_SETview == true)
                     {
                         tb_HYST.SelectedValue = "1 LSB";
                     }
                     break;
             }
-            GUI_RecTest("\n\n", true);
+            GUI_RecText("\n\n", true);
         }
 
         //打印磁铁位置
         private void ReadData_Zero()    
         {
-            GUI_RecTest("磁铁当前位置: " + Read_Zdeg.ToString("f3") + "°\n\n", true);
+            GUI_RecText("磁铁当前位置: " + Read_Zdeg.ToString("f3") + "°\n\n", true);
             tb_zero_po.Text = Read_Zdeg.ToString("f3");
         }
 
@@ -855,12 +855,12 @@ namespace SerialCom
         {
             if (Flag_MDorAU)
             {
-                GUI_RecTest("\n------------------------\n", true);
+                GUI_RecText("\n------------------------\n", true);
             }
             else
             {
                 AddTime_Torectext();
-                GUI_RecTest("\n------------------------\n\n", true);
+                GUI_RecText("\n------------------------\n\n", true);
             }
             // Angle = raw14 * 360 / 16384, with raw14 built from byte 11 as the high 8 bits (×
             // 0x40) and byte 12 / 4 as the low 6 bits. Example: bytes 0x40, 0x00 give raw14 =
@@ -880,11 +880,11 @@ namespace SerialCom
             ReadData_Zero();//打印磁角度
             if (Flag_MDorAU)
             {
-                GUI_RecTest("------------------------\n", true);
+                GUI_RecText("------------------------\n", true);
             }
             else
             {
-                GUI_RecTest("\n------------------------\n", true);
+                GUI_RecText("\n------------------------\n", true);
             }
             recScrol.ScrollToBottom();
         }
@@ -940,7 +940,7 @@ namespace SerialCom
                 }
                 else   //数据读取异常，弹出对话框控制窗口，提示检查芯片数据读取异常
                 {
-                    GUI_RecTest("芯片数据读取异常\n请检查芯片连接环境\n\n", true);
+                    GUI_RecText("芯片数据读取异常\n请检查芯片连接环境\n\n", true);
                     Btn_rResultChoose(2);
                     power_off();
                     MessageBox.Show("芯片数据读取异常\n请检查芯片连接环境\n\n");
@@ -1079,7 +1079,7 @@ namespace SerialCom
                     Flag_Read_OtherCheckData[2] = true;
                     break;
                 case 0x113:
-                    GUI_RecTest("自校准结果: 0x" + Read_Data.ToString("X2") + "\n\n", true);
+                    GUI_RecText("自校准结果: 0x" + Read_Data.ToString("X2") + "\n\n", true);
                     break;
             }
         }
